@@ -1,0 +1,14 @@
+namespace BRARETIA.MapDotNetServer.Core.Data
+{
+    public class ConnectionDataSourceSpecification
+    {
+        /// <summary>
+        /// The member names are the connection type names a configuration gives.
+        /// </summary>
+        public enum ConnectionTypes
+        {
+            SQLServer,
+            PostgreSQL
+        }
+    }
+}
