@@ -4,9 +4,7 @@ namespace BRARETIA.KBase.Receivers
     using System.Runtime.InteropServices;
     using System.Security.Permissions;
     using Microsoft.SharePoint;
-    using Microsoft.SharePoint.Security;
     using Microsoft.SharePoint.Utilities;
-    using Microsoft.SharePoint.Workflow;
     using BRARETIA.KBase.Core;
 
     /// <summary>
