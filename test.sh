@@ -1,6 +1,6 @@
 #!/bin/bash
 # Installs what is missing, starts PostgreSQL, builds everything and runs all the tests.
-set -e
+set -e -o pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 need=""
@@ -21,4 +21,5 @@ for table in mapcache mapcache_tiles; do
     sed "s/\"mapcache\"/\"$table\"/" "$sql" | PGPASSWORD=mapcache psql -q -h localhost -U mapcache mapcache
 done
 dotnet build BRARETIA.sln
-dotnet test tests/BRARETIA.Tests/BRARETIA.Tests.csproj --no-build
+dotnet test tests/BRARETIA.Tests/BRARETIA.Tests.csproj --no-build | tee /tmp/braretia-test.log
+sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' /tmp/braretia-test.log
