@@ -2,7 +2,6 @@
 # Installs what is missing, starts PostgreSQL, builds everything and runs all the tests.
 set -e -o pipefail
 cd "$(dirname "$0")"
-export MONO_IOMAP=all
 need=""
 for p in mono-devel libmono-system-web4.0-cil postgresql nginx-light mono-fastcgi-server4; do
     dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"

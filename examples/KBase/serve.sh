@@ -35,7 +35,6 @@ http {
     }
 }
 CONF
-export MONO_IOMAP=all
 fastcgi-mono-server4 /applications=/:"$site"/ /socket=tcp:127.0.0.1:$fcgi_port &
 fcgi=$!
 trap 'kill $fcgi 2>/dev/null; rm -rf "$run"' EXIT
