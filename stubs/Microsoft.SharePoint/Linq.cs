@@ -25,7 +25,7 @@ namespace Microsoft.SharePoint.Linq
 
         public TextWriter Log { get; set; }
 
-        public virtual EntityList<T> GetList<T>(string listName)
+        public EntityList<T> GetList<T>(string listName)
         {
             return new EntityList<T>(this, listName);
         }

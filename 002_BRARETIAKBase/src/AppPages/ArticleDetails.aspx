@@ -5,6 +5,7 @@
 <!DOCTYPE html>
 <html>
 <head runat="server">
+    <meta charset="utf-8" />
     <title>Article Details</title>
 </head>
 <body>

@@ -4,6 +4,7 @@
 <!DOCTYPE html>
 <html>
 <head runat="server">
+    <meta charset="utf-8" />
     <title>Knowledge Base</title>
 </head>
 <body>
