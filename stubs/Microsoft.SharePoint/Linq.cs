@@ -35,7 +35,7 @@ namespace Microsoft.SharePoint.Linq
         /// </summary>
         public void SubmitChanges()
         {
-            SPWeb web = new SPSite(Web).RootWeb;
+            SPWeb web = new SPSite(Web).OpenWeb();
             ContentDatabase.Change(root =>
             {
                 foreach (KeyValuePair<string, object> insert in Inserts)
@@ -102,7 +102,7 @@ namespace Microsoft.SharePoint.Linq
             expression = new QueryRewriter(this, null).Visit(expression);
             if (context.Log != null)
                 context.Log.WriteLine(expression.ToString());
-            SPList list = new SPSite(context.Web).RootWeb.Lists.TryGetList(listName);
+            SPList list = new SPSite(context.Web).OpenWeb().Lists.TryGetList(listName);
             IQueryable<TEntity> entities = list.Items.Select(i => (TEntity)EntityMapper.Map(typeof(TEntity), i)).ToList().AsQueryable();
             expression = new QueryRewriter(this, Expression.Constant(entities, typeof(IQueryable<TEntity>))).Visit(expression);
             return sequence ? entities.Provider.CreateQuery(expression) : entities.Provider.Execute(expression);

@@ -34,7 +34,7 @@ namespace Microsoft.SharePoint
                 {
                     string url = http.Request.Url.GetLeftPart(UriPartial.Authority) + http.Request.ApplicationPath.TrimEnd('/');
                     context = new SPContext { Site = new SPSite(url) };
-                    context.Web = context.Site.RootWeb;
+                    context.Web = context.Site.OpenWeb();
                     http.Items[typeof(SPContext)] = context;
                 }
                 return context;
@@ -45,24 +45,23 @@ namespace Microsoft.SharePoint
     public class SPSite : IDisposable
     {
         internal readonly XElement Content;
+        private readonly SPWeb web;
 
         public SPSite(string requestUrl)
         {
             Url = requestUrl.TrimEnd('/');
             Content = ContentDatabase.Load();
             WebApplication = new SPWebApplication { UseClaimsAuthentication = (bool?)Content.Attribute("ClaimsAuthentication") ?? false };
-            RootWeb = new SPWeb(this);
+            web = new SPWeb(this);
         }
 
         public string Url { get; private set; }
 
         public SPWebApplication WebApplication { get; private set; }
 
-        public SPWeb RootWeb { get; private set; }
-
         public SPWeb OpenWeb()
         {
-            return RootWeb;
+            return web;
         }
 
         public void Dispose()
@@ -70,7 +69,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWeb : IDisposable
+    public class SPWeb
     {
         internal SPWeb(SPSite site)
         {
@@ -90,10 +89,6 @@ namespace Microsoft.SharePoint
         public SPListCollection Lists { get; private set; }
 
         public SPUser CurrentUser { get; private set; }
-
-        public void Dispose()
-        {
-        }
     }
 
     public class SPUser
@@ -135,8 +130,8 @@ namespace Microsoft.SharePoint
             {
                 string name = (string)field.Attribute("Name");
                 Fields[name] = (string)field.Attribute("Type") == "TaxonomyFieldType"
-                    ? new TaxonomyField(name, (Guid)field.Attribute("SspId"), (Guid)field.Attribute("TermSetId"))
-                    : new SPField(name);
+                    ? new TaxonomyField((Guid)field.Attribute("SspId"), (Guid)field.Attribute("TermSetId"))
+                    : new SPField();
             }
         }
 
@@ -189,12 +184,6 @@ namespace Microsoft.SharePoint
 
     public class SPField
     {
-        public SPField(string internalName)
-        {
-            InternalName = internalName;
-        }
-
-        public string InternalName { get; private set; }
     }
 
     public class SPListItem

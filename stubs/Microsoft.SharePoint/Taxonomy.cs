@@ -11,8 +11,7 @@ namespace Microsoft.SharePoint.Taxonomy
 {
     public class TaxonomyField : SPField
     {
-        internal TaxonomyField(string internalName, Guid sspId, Guid termSetId)
-            : base(internalName)
+        internal TaxonomyField(Guid sspId, Guid termSetId)
         {
             SspId = sspId;
             TermSetId = termSetId;
