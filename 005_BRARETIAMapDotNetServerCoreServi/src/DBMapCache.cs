@@ -238,11 +238,16 @@ namespace BRARETIA.MapDotNetServer.Core.Services.DBMapCache
             string p3 = cs.DBParameterNamePrefix + "p3";
             // SQL Server, by default, uses 'getdate()'
             string getDateFn = (cs.ConnectionType == ConnectionDataSourceSpecification.ConnectionTypes.PostgreSQL) ? "localtimestamp" : "getdate()";
+            // Two writers of the same new key: on SQL Server the UPDATE keeps the key's range locked
+            // until the commit, so the second one waits and updates; on PostgreSQL the second INSERT
+            // waits for the first one's row and updates it.
+            string lockHint = (cs.ConnectionType == ConnectionDataSourceSpecification.ConnectionTypes.PostgreSQL) ? "" : " WITH (UPDLOCK, HOLDLOCK)";
+            string onConflict = (cs.ConnectionType == ConnectionDataSourceSpecification.ConnectionTypes.PostgreSQL) ? " ON CONFLICT (cachekey) DO UPDATE SET mapid = EXCLUDED.mapid, item = EXCLUDED.item, writetime = EXCLUDED.writetime" : "";
             string updateSql =
-                "UPDATE \"" + cs.Table + "\" SET mapid = " + p2 + ", item = " + p3 + ", writetime = " + getDateFn +
+                "UPDATE \"" + cs.Table + "\"" + lockHint + " SET mapid = " + p2 + ", item = " + p3 + ", writetime = " + getDateFn +
                 " WHERE cachekey = " + p1;
             string insertSql = 
-                "INSERT INTO \"" + cs.Table + "\" (cachekey, mapid, item, writetime) VALUES (" + p1 + "," + p2 + "," + p3 + "," + getDateFn + ")";
+                "INSERT INTO \"" + cs.Table + "\" (cachekey, mapid, item, writetime) VALUES (" + p1 + "," + p2 + "," + p3 + "," + getDateFn + ")" + onConflict;
             
             AbstractDBDataConnector dbConn = CheckOutConnector(cs);
             if (dbConn != null)
@@ -290,10 +295,17 @@ namespace BRARETIA.MapDotNetServer.Core.Services.DBMapCache
                 catch (Exception ex)
                 {
                     // The transaction is null when the failure happened before BeginTransaction,
-                    // so there is nothing to roll back.
+                    // so there is nothing to roll back. A rollback over a dropped connection throws
+                    // too; the connector is invalidated and this write's error reported all the same.
                     if (transaction != null)
                     {
-                        transaction.Rollback();
+                        try
+                        {
+                            transaction.Rollback();
+                        }
+                        catch
+                        {
+                        }
                     }
                     InvalidateConnector(dbConn);
                     throw new ApplicationException("Error saving response to cache.", ex);
@@ -342,6 +354,8 @@ namespace BRARETIA.MapDotNetServer.Core.Services.DBMapCache
             }
             catch
             {
+                // A failing entry leaves none of the caches added before it in use.
+                CacheList.Clear();
                 return false;
             }
             return true;
