@@ -56,7 +56,7 @@ namespace Microsoft.Office.Server.Search.Query
         Descending
     }
 
-    public class KeywordQuery
+    public class KeywordQuery : IDisposable
     {
         private static readonly Regex Restriction = new Regex("(\\w+):\"([^\"]*)\"");
         private readonly SearchServiceApplicationProxy proxy;
@@ -113,6 +113,13 @@ namespace Microsoft.Office.Server.Search.Query
                 }
             }
             return new ResultTableCollection(ResultTypes, new ResultTable(table));
+        }
+
+        /// <summary>
+        /// The query holds nothing here that needs releasing.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 

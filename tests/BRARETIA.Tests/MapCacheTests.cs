@@ -67,7 +67,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void M2_WriteThenReadUpsertsByRequest()
+        public async Task M2_WriteThenReadUpsertsByRequest()
         {
             DatabaseMapCache cache = new DatabaseMapCache();
             Assert.True(cache.SetConfig(Section("PostgreSQL")));
@@ -91,7 +91,7 @@ namespace BRARETIA.Tests
                     Task write = Task.Run(() => cache.WriteToCache(shared, Request("map1"), "mine", null));
                     Thread.Sleep(500);
                     transaction.Commit();
-                    write.Wait();
+                    await write;
                 }
             }
             Assert.Equal("mine", cache.ReadFromCache(shared, null));

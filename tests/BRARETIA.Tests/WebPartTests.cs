@@ -30,7 +30,7 @@ namespace BRARETIA.Tests
 
         private static string[] People(string html)
         {
-            return Regex.Matches(html, "id=\"SubjectMatterExperts_CSR\" href=\"[^\"]*\">([^<]*)</a>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            return Regex.Matches(html, "id=\"SubjectMatterExperts_CSR_\\d+\" href=\"[^\"]*\">([^<]*)</a>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
         }
 
         [Fact]
@@ -61,8 +61,12 @@ namespace BRARETIA.Tests
                 "Set up email on a phone", "Wi-Fi drops every few minutes", "Printer shows offline",
                 "Outlook keeps asking for a password", "Reset a forgotten password", "Connect to the VPN from home" }, Titles(html));
 
-            string form = string.Join("&", Regex.Matches(html, "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
-                .Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(m.Groups[2].Value))) + "&ArticleSummary%24btnFilter=Filter";
+            string state = string.Join("&", Regex.Matches(html, "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
+                .Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(m.Groups[2].Value)));
+            // The grid's pager shows the older approved articles.
+            Assert.Equal(new[] { "Laptop battery drains fast", "Phishing: how to report" }, Titles(site.Host.Request("Default.aspx", "",
+                (state + "&").Replace("__EVENTTARGET=&", "__EVENTTARGET=ArticleSummary%24grid&").Replace("__EVENTARGUMENT=&", "__EVENTARGUMENT=Page%242&"))));
+            string form = state + "&ArticleSummary%24btnFilter=Filter";
             Assert.Equal(new[] { "Outlook keeps asking for a password", "Reset a forgotten password" },
                 Titles(site.Host.Request("Default.aspx", "", form + "&ArticleSummary%24txtKeyword=password")));
             string email = HttpUtility.UrlEncode("Email|b2e4d7f1-2c3d-4e5f-9a51-6b7c8d9e0f22");

@@ -83,6 +83,16 @@ namespace BRARETIA.KBase.WebParts
             link.Attributes.Add("href", cssUrl);
         }
 
+        /// <summary>
+        /// The data context opened in Page_Load is disposed with the part, at the end of the request.
+        /// </summary>
+        public override void Dispose()
+        {
+            if (dc != null)
+                dc.Dispose();
+            base.Dispose();
+        }
+
         #endregion
     }
 }

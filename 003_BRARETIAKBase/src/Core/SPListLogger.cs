@@ -8,9 +8,9 @@ namespace BRARETIA.KBase.Core
     /// <summary>
     /// Writes log entries as items in the log list through the LINQ data context. A logger built
     /// with the parameterless constructor has no context and silently drops every entry until
-    /// DataContextUrl is set.
+    /// DataContextUrl is set. Disposing the logger disposes its context and log writer.
     /// </summary>
-    public class SPListLogger : ILogger
+    public class SPListLogger : ILogger, IDisposable
     {
         public SPListLogger() { }
 
@@ -99,6 +99,14 @@ namespace BRARETIA.KBase.Core
                 this.dc.SubmitChanges();
             }
         } 
+
+        public void Dispose()
+        {
+            if (this.dc != null)
+                this.dc.Dispose();
+            if (this.sw != null)
+                this.sw.Dispose();
+        }
         #endregion
     }
 }

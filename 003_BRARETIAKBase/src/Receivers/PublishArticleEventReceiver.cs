@@ -20,29 +20,31 @@ namespace BRARETIA.KBase.Receivers
         public override void ItemUpdated(SPItemEventProperties properties)
         {
             string method = "ItemUpdated";
-            SPListLogger logger = new SPListLogger(properties.Web);
-            try
+            using (SPListLogger logger = new SPListLogger(properties.Web))
             {
-                // A missing KBStatus value makes ToString throw. The catch below then logs it as
-                // an ERR entry instead of failing the update.
-                string articleStatus = properties.AfterProperties["KBStatus"].ToString();
-                SPModerationStatusType approvalStatus = properties.ListItem.ModerationInformation.Status;
-                // The comparison uses the enum name "Final", which is the same text as its choice
-                // value. Renaming the member would break the match.
-                if ((articleStatus == Data.Status.Final.ToString()) && (approvalStatus == SPModerationStatusType.Approved))
+                try
                 {
-                    logger.WriteLogEntry(LogSeverity.INFO, className, method, "Article is FINAL and APPROVED");
+                    // A missing KBStatus value makes ToString throw. The catch below then logs it as
+                    // an ERR entry instead of failing the update.
+                    string articleStatus = properties.AfterProperties["KBStatus"].ToString();
+                    SPModerationStatusType approvalStatus = properties.ListItem.ModerationInformation.Status;
+                    // The comparison uses the enum name "Final", which is the same text as its choice
+                    // value. Renaming the member would break the match.
+                    if ((articleStatus == Data.Status.Final.ToString()) && (approvalStatus == SPModerationStatusType.Approved))
+                    {
+                        logger.WriteLogEntry(LogSeverity.INFO, className, method, "Article is FINAL and APPROVED");
+                    }
+                    else
+                    {
+                        logger.WriteLogEntry(LogSeverity.INFO, className, method, "Article is not FINAL and APPROVED");
+                    }
                 }
-                else
+                catch(Exception ex)
                 {
-                    logger.WriteLogEntry(LogSeverity.INFO, className, method, "Article is not FINAL and APPROVED");
+                    // Every error is logged rather than rethrown, so the update itself is never
+                    // cancelled by this receiver.
+                    logger.WriteLogEntry(LogSeverity.ERR, className, method, "Error occured", ex);
                 }
-            }
-            catch(Exception ex)
-            {
-                // Every error is logged rather than rethrown, so the update itself is never
-                // cancelled by this receiver.
-                logger.WriteLogEntry(LogSeverity.ERR, className, method, "Error occured", ex);
             }
         }
     }

@@ -88,6 +88,8 @@ namespace BRARETIA.KBase.WebParts
             grid.GridLines = GridLines.None;
             grid.CssClass = "articleSummaryResults";
             grid.Width = new Unit(100d, UnitType.Percentage);
+            grid.AllowPaging = true;
+            grid.PageIndexChanging += new GridViewPageEventHandler(grid_PageIndexChanging);
 
             HyperLinkField titleField = new HyperLinkField();
             titleField.HeaderText = "Title";
@@ -151,42 +153,41 @@ namespace BRARETIA.KBase.WebParts
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            SPListLogger logger = new SPListLogger(SPContext.Current.Web);
+            using (SPListLogger logger = new SPListLogger(SPContext.Current.Web))
+            {
+                //CSS path
+                string url = SPContext.Current.Site.Url;
+                string relativeCssFilePath = url + "/SiteAssets/KBaseStyles.css";
+                csslink.Attributes.Add("href", relativeCssFilePath);
 
-            //CSS path
-            string url = SPContext.Current.Site.Url;
-            string relativeCssFilePath = url + "/SiteAssets/KBaseStyles.css";
-            csslink.Attributes.Add("href", relativeCssFilePath);
+                //get articles
+                IQueryable<Article> articles = dc.Articles
+                    .Where(a => a.ApprovalStatus == "Approved");
 
-            //get articles
-            IQueryable<Article> articles = dc.Articles
-                .Where(a => a.ApprovalStatus == "Approved");
+                // The filters are plain fields reset on every request, so they only apply on the
+                // postback where the button was clicked.
+                if (!string.IsNullOrEmpty(categoryFilter))
+                    articles = articles.Where(a => ((TaxonomyFieldValue)a.Category).Label == categoryFilter);
 
-            // The filters are plain fields reset on every request, so they only apply on the
-            // postback where the button was clicked.
-            if (!string.IsNullOrEmpty(categoryFilter))
-                articles = articles.Where(a => ((TaxonomyFieldValue)a.Category).Label == categoryFilter);
+                if (!string.IsNullOrEmpty(keywordFilter))
+                    articles = articles.Where(a => a.Keywords.Contains(keywordFilter));
 
-            if (!string.IsNullOrEmpty(keywordFilter))
-                articles = articles.Where(a => a.Keywords.Contains(keywordFilter));
+                // The grid pages the newest-first list. With PageIndex 2 and PageSize 10, rows 21 to
+                // 30 are shown, and its pager moves to the other pages.
+                var currentPageArticles = articles.OrderByDescending(a => a.Created).ToList<Article>();
+                // dc.Log holds the text the LINQ provider wrote for the queries run so far, which is
+                // stored as one INFO entry.
+                logger.WriteLogEntry(LogSeverity.INFO, "KBArticleSummary", "OnPreRender", dc.Log.ToString());
 
-            int currentPageIndex = grid.PageIndex;
-            int pageSize = grid.PageSize;
-            // Paging is done in the query. With PageIndex 2 and PageSize 10, rows 21 to 30 of the
-            // newest-first list are fetched.
-            var currentPageArticles = articles.OrderByDescending(a => a.Created).Skip(currentPageIndex * pageSize).Take(pageSize).ToList<Article>();
-            // dc.Log holds the text the LINQ provider wrote for the queries run so far, which is
-            // stored as one INFO entry.
-            logger.WriteLogEntry(LogSeverity.INFO, "KBArticleSummary", "OnPreRender", dc.Log.ToString());
-
-            //populate data object            
-            string articleLink = SPContext.Current.Web.Url + "/AppPages/ArticleDetails.aspx";
-            // Column 0 is always the title link added first in BuildControlTree. The relative URL
-            // set there is replaced with an absolute one under the current web.
-            HyperLinkField field = grid.Columns[0] as HyperLinkField;
-            field.DataNavigateUrlFormatString = articleLink + "?id={0}";
-            grid.DataSource = currentPageArticles;
-            grid.DataBind();
+                //populate data object            
+                string articleLink = SPContext.Current.Web.Url + "/AppPages/ArticleDetails.aspx";
+                // Column 0 is always the title link added first in BuildControlTree. The relative URL
+                // set there is replaced with an absolute one under the current web.
+                HyperLinkField field = grid.Columns[0] as HyperLinkField;
+                field.DataNavigateUrlFormatString = articleLink + "?id={0}";
+                grid.DataSource = currentPageArticles;
+                grid.DataBind();
+            }
         }
 
         protected void btnFilter_Click(object sender, EventArgs e)
@@ -209,6 +210,21 @@ namespace BRARETIA.KBase.WebParts
                     }    
                 }                                             
             }
+        }
+
+        protected void grid_PageIndexChanging(object sender, GridViewPageEventArgs e)
+        {
+            grid.PageIndex = e.NewPageIndex;
+        }
+
+        /// <summary>
+        /// The data context opened in Page_Load is disposed with the part, at the end of the request.
+        /// </summary>
+        public override void Dispose()
+        {
+            if (dc != null)
+                dc.Dispose();
+            base.Dispose();
         }
 
         private void InitializeTaxonomyControl(TaxonomyWebTaggingControl ctl, TermSet termSetForControl)

@@ -88,10 +88,12 @@ namespace BRARETIA.KBase.Advanced.Search
                 // stays null and nothing is rendered.
                 if (Int32.TryParse(itemId, out listItemId))
                 {
-                    KBaseDataContext dc = new KBaseDataContext(SPContext.Current.Web.Url);
-                    // Returns an empty string when the article is missing or has no taxonomy
-                    // category. The search then runs with empty quotes.
-                    categoryTaxId = GetListItemCategory(dc, listItemId);
+                    using (KBaseDataContext dc = new KBaseDataContext(SPContext.Current.Web.Url))
+                    {
+                        // Returns an empty string when the article is missing or has no taxonomy
+                        // category. The search then runs with empty quotes.
+                        categoryTaxId = GetListItemCategory(dc, listItemId);
+                    }
 
                     // Call the search service to return the people responsible for the category.
                     searchResults = ExecutePeopleQuery(string.Format(keywordTemplate, categoryTaxId));
@@ -196,7 +198,7 @@ namespace BRARETIA.KBase.Advanced.Search
 
                 HtmlGenericControl renderer = new HtmlGenericControl("div");
                 // Only the first row gets the "first result" style. Row numbers start at 1 and
-                // make the container and presence ids unique.
+                // make the container, presence and link ids unique.
                 if (itemNumber == 1)
                     renderer.Attributes.Add("class", "psrch-FirstFullResult");
                 else
@@ -206,7 +208,7 @@ namespace BRARETIA.KBase.Advanced.Search
                 HtmlGenericControl photoField = new HtmlGenericControl("div");
                 photoField.Attributes.Add("id", "UserPhoto");
                 HyperLink photoLink = new HyperLink();
-                photoLink.ID = "CSR_IMGL";
+                photoLink.ID = string.Format("CSR_IMGL_{0}", itemNumber);
                 photoLink.ToolTip = searchResult["PreferredName"].ToString();
                 photoLink.Text = searchResult["PreferredName"].ToString();
                 // Placeholder photo used when PictureURL is DBNull or empty.
@@ -251,7 +253,7 @@ namespace BRARETIA.KBase.Advanced.Search
                 imgPresence.Width = 12;
                 imgPresence.Height = 12;
                 imgAnchor.Controls.Add(imgPresence);
-                imnTd.Controls.Add(imgPresence);
+                imnTd.Controls.Add(imgAnchor);
                 renderer.Controls.Add(imnTd);
 
                 HtmlGenericControl contactInfoWrapper = new HtmlGenericControl("div");
@@ -261,7 +263,7 @@ namespace BRARETIA.KBase.Advanced.Search
                 HtmlGenericControl nameField = new HtmlGenericControl("li");
                 nameField.Attributes.Add("id", "NameField");
                 HyperLink hyperLink = new HyperLink();
-                hyperLink.ID = "CSR";
+                hyperLink.ID = string.Format("CSR_{0}", itemNumber);
                 hyperLink.NavigateUrl = searchResult["Path"].ToString();
                 hyperLink.Text = searchResult["PreferredName"].ToString();
                 nameField.Controls.Add(hyperLink);
@@ -270,7 +272,7 @@ namespace BRARETIA.KBase.Advanced.Search
                 HtmlGenericControl emailField = new HtmlGenericControl("li");
                 emailField.Attributes.Add("id", "EmailField");
                 hyperLink = new HyperLink();
-                hyperLink.ID = "EmailLink";
+                hyperLink.ID = string.Format("EmailLink_{0}", itemNumber);
                 hyperLink.NavigateUrl = string.Format("mailto:{0}", searchResult["WorkEmail"].ToString());
                 hyperLink.Text = searchResult["WorkEmail"].ToString();
                 emailField.Controls.Add(hyperLink);
@@ -284,7 +286,7 @@ namespace BRARETIA.KBase.Advanced.Search
                     HtmlGenericControl orgBrowserField = new HtmlGenericControl("li");
                     orgBrowserField.Attributes.Add("id", "OrgBrowserField");
                     hyperLink = new HyperLink();
-                    hyperLink.ID = "EmailLink";
+                    hyperLink.ID = string.Format("OrgBrowserLink_{0}", itemNumber);
                     hyperLink.NavigateUrl = searchResult["HierarchyUrl"].ToString();
                     hyperLink.Text = "» Browse in organizational chart";
                     orgBrowserField.Controls.Add(hyperLink);
@@ -324,25 +326,26 @@ namespace BRARETIA.KBase.Advanced.Search
                 // The search proxy is resolved from the current site's service context, so the
                 // query goes to whichever search application that site is connected to.
                 SearchServiceApplicationProxy searchProxy = (SearchServiceApplicationProxy)SearchServiceApplicationProxy.GetProxy(SPServiceContext.GetContext(SPContext.Current.Site));
-                keywordQuery = new KeywordQuery(searchProxy);
-
-                keywordQuery.QueryText = keywordQueryText;
-
-                // Set the properties for the query.
-                SetKeywordQueryProperties(keywordQuery);
-
-                // Execute the query.
-                ResultTableCollection resultTableCollection = keywordQuery.Execute();
-                Debug.WriteLine("Results: " + resultTableCollection.Count.ToString());
-                // Check to see if the relevant results table exists.
-                if (resultTableCollection.Exists(ResultType.RelevantResults))
+                using (keywordQuery = new KeywordQuery(searchProxy))
                 {
-                    var relevantResults = resultTableCollection[ResultType.RelevantResults];
-                    searchQueryResults = new DataTable();
-                    searchQueryResults.TableName = "SearchResults";
-                    // Copies the result rows into a DataTable. The columns are the select
-                    // properties listed in SetKeywordQueryProperties.
-                    searchQueryResults.Load(relevantResults, LoadOption.OverwriteChanges);
+                    keywordQuery.QueryText = keywordQueryText;
+
+                    // Set the properties for the query.
+                    SetKeywordQueryProperties(keywordQuery);
+
+                    // Execute the query.
+                    ResultTableCollection resultTableCollection = keywordQuery.Execute();
+                    Debug.WriteLine("Results: " + resultTableCollection.Count.ToString());
+                    // Check to see if the relevant results table exists.
+                    if (resultTableCollection.Exists(ResultType.RelevantResults))
+                    {
+                        var relevantResults = resultTableCollection[ResultType.RelevantResults];
+                        searchQueryResults = new DataTable();
+                        searchQueryResults.TableName = "SearchResults";
+                        // Copies the result rows into a DataTable. The columns are the select
+                        // properties listed in SetKeywordQueryProperties.
+                        searchQueryResults.Load(relevantResults, LoadOption.OverwriteChanges);
+                    }
                 }
             }
             catch (Exception ex)
