@@ -192,6 +192,8 @@ namespace BRARETIA.KBase.WebParts
 
         protected void btnFilter_Click(object sender, EventArgs e)
         {
+            // A filtered list starts at its first page.
+            grid.PageIndex = 0;
             if (this.Page.IsValid)
             {
                 if (!string.IsNullOrEmpty(txtKeyword.Text))
