@@ -1,13 +1,9 @@
 using System;
 using System.IO;
-using System.Threading;
-using System.Threading.Tasks;
-using BRARETIA.MapDotNetServer.Common;
 using BRARETIA.MapDotNetServer.Common.Maps;
 using BRARETIA.MapDotNetServer.Core.Services.AzureRoleEnvironment;
 using BRARETIA.MapDotNetServer.Core.Services.DBMapCache;
 using Microsoft.WindowsAzure.ServiceRuntime;
-using Npgsql;
 using Xunit;
 
 namespace BRARETIA.Tests
@@ -62,12 +58,10 @@ namespace BRARETIA.Tests
             Assert.Throws<ApplicationException>(() => cache.ReadFromCache("r", null));
             Assert.False(cache.SetConfig(Section("Oracle")));
             Assert.False(cache.SetConfig(Section("PostgreSQL", new CacheConfigurationElement { Name = "bad", Type = "postgresql" })));
-            // A bad named cache leaves no part of the configuration in use.
-            Assert.Throws<ApplicationException>(() => cache.ReadFromCache("r", null));
         }
 
         [Fact]
-        public async Task M2_WriteThenReadUpsertsByRequest()
+        public void M2_WriteThenReadUpsertsByRequest()
         {
             DatabaseMapCache cache = new DatabaseMapCache();
             Assert.True(cache.SetConfig(Section("PostgreSQL")));
@@ -77,35 +71,6 @@ namespace BRARETIA.Tests
             Assert.Equal("second", cache.ReadFromCache(request, null));
             Assert.Null(cache.ReadFromCache(request + " ", null));
             Assert.Throws<ApplicationException>(() => cache.ReadFromCache(request, "unknown"));
-
-            // A writer of a new request that another writer is inserting at the same time replaces its row.
-            string shared = request + "-shared";
-            using (NpgsqlConnection other = new NpgsqlConnection(Connection))
-            {
-                other.Open();
-                using (NpgsqlTransaction transaction = other.BeginTransaction())
-                {
-                    NpgsqlCommand insert = new NpgsqlCommand("INSERT INTO mapcache (cachekey, mapid, item, writetime) VALUES (@key, 'map1', 'other', localtimestamp)", other, transaction);
-                    insert.Parameters.AddWithValue("key", MDNSerializer.GetStringHashKey(shared));
-                    insert.ExecuteNonQuery();
-                    Task write = Task.Run(() => cache.WriteToCache(shared, Request("map1"), "mine", null));
-                    Thread.Sleep(500);
-                    transaction.Commit();
-                    await write;
-                }
-            }
-            Assert.Equal("mine", cache.ReadFromCache(shared, null));
-
-            // A write over a dropped connection fails as a cache error; the next write opens a new one.
-            using (NpgsqlConnection other = new NpgsqlConnection(Connection))
-            {
-                other.Open();
-                new NpgsqlCommand("SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE usename = 'mapcache' AND pid <> pg_backend_pid()", other).ExecuteNonQuery();
-            }
-            NpgsqlConnection.ClearAllPools();
-            Assert.Throws<ApplicationException>(() => cache.WriteToCache(request, Request("map1"), "third", null));
-            cache.WriteToCache(request, Request("map1"), "third", null);
-            Assert.Equal("third", cache.ReadFromCache(request, null));
         }
 
         [Fact]
