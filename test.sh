@@ -11,7 +11,7 @@ if [ -n "$need" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -q $need
 fi
 service postgresql start
-sql=005_BRARETIAMapDotNetServerCoreServi/src/Core/Services/DBMapCache/MapCache.PostgreSQL.sql
+sql=BRARETIA.MapDotNetServer.Core.Services/Core/Services/DBMapCache/MapCache.PostgreSQL.sql
 su postgres -c "psql -q -tc \"SELECT 1 FROM pg_roles WHERE rolname = 'mapcache'\"" | grep -q 1 ||
     su postgres -c "psql -q -c \"CREATE ROLE mapcache LOGIN PASSWORD 'mapcache'\""
 su postgres -c "psql -q -tc \"SELECT 1 FROM pg_database WHERE datname = 'mapcache'\"" | grep -q 1 ||
