@@ -63,7 +63,7 @@ namespace BRARETIA.KBase.Data
             }
             set
             {
-                if (((int?)(value) != this._iD))
+                if ((value != this._iD))
                 {
                     this.OnPropertyChanging("ID", this._iD);
                     this._iD = value;

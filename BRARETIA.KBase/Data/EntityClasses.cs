@@ -109,7 +109,7 @@ namespace BRARETIA.KBase.Data
             {
                 // Like every setter here, this records the old value and raises events only when
                 // the new value differs.
-                if (((int?)(value) != this._id))
+                if ((value != this._id))
                 {
                     this.OnPropertyChanging("Id", this._id);
                     this._id = value;
@@ -128,7 +128,7 @@ namespace BRARETIA.KBase.Data
             }
             set
             {
-                if (((int?)(value) != this._version))
+                if ((value != this._version))
                 {
                     this.OnPropertyChanging("Version", this._version);
                     this._version = value;
