@@ -79,8 +79,7 @@ namespace BRARETIA.KBase.WebParts
             // The path is under the site collection root, not the current web. The href is set
             // here, after Page_Load, just before rendering.
             string cssUrl = SPContext.Current.Site.Url +  "/SiteAssets/KBaseStyles.css";
-            HtmlGenericControl link = this.csslink;
-            link.Attributes.Add("href", cssUrl);
+            csslink.Attributes.Add("href", cssUrl);
         }
 
         /// <summary>

@@ -233,8 +233,8 @@ namespace BRARETIA.KBase.Advanced.Search
                 }
                 renderer.Controls.Add(photoField);
 
-                HtmlGenericControl imnTd = new HtmlGenericControl("span");
-                imnTd.Attributes.Add("id", "JBean");
+                HtmlGenericControl imnSpan = new HtmlGenericControl("span");
+                imnSpan.Attributes.Add("id", "JBean");
                 HtmlGenericControl imgAnchor = new HtmlGenericControl("a");
                 imgAnchor.Attributes.Add("class", "ms-imnlink");
                 imgAnchor.Attributes.Add("href", "javascript:;");
@@ -253,8 +253,8 @@ namespace BRARETIA.KBase.Advanced.Search
                 imgPresence.Width = 12;
                 imgPresence.Height = 12;
                 imgAnchor.Controls.Add(imgPresence);
-                imnTd.Controls.Add(imgAnchor);
-                renderer.Controls.Add(imnTd);
+                imnSpan.Controls.Add(imgAnchor);
+                renderer.Controls.Add(imnSpan);
 
                 HtmlGenericControl contactInfoWrapper = new HtmlGenericControl("div");
                 contactInfoWrapper.Attributes.Add("id", "ContactInfo");
@@ -303,9 +303,9 @@ namespace BRARETIA.KBase.Advanced.Search
 
                 HtmlGenericControl clearWrapper = new HtmlGenericControl("div");
                 clearWrapper.Attributes.Add("id", "Clear");
-                HtmlImage numImg = new HtmlImage();
-                numImg.Src = "/_layouts/images/blank.gif";
-                clearWrapper.Controls.Add(numImg);
+                HtmlImage blankImg = new HtmlImage();
+                blankImg.Src = "/_layouts/images/blank.gif";
+                clearWrapper.Controls.Add(blankImg);
                 renderer.Controls.Add(clearWrapper);
 
                 searchResultsWrapper.Controls.Add(renderer);
@@ -325,7 +325,7 @@ namespace BRARETIA.KBase.Advanced.Search
             {
                 // The search proxy is resolved from the current site's service context, so the
                 // query goes to whichever search application that site is connected to.
-                SearchServiceApplicationProxy searchProxy = (SearchServiceApplicationProxy)SearchServiceApplicationProxy.GetProxy(SPServiceContext.GetContext(SPContext.Current.Site));
+                SearchServiceApplicationProxy searchProxy = SearchServiceApplicationProxy.GetProxy(SPServiceContext.GetContext(SPContext.Current.Site));
                 using (keywordQuery = new KeywordQuery(searchProxy))
                 {
                     keywordQuery.QueryText = keywordQueryText;
