@@ -26,7 +26,7 @@ namespace BRARETIA.KBase.Receivers
                 {
                     // A missing KBStatus value makes ToString throw. The catch below then logs it as
                     // an ERR entry instead of failing the update.
-                    string articleStatus = properties.AfterProperties["KBStatus"].ToString();
+                    string articleStatus = properties.AfterProperties[Constants.Article.StatusFieldName].ToString();
                     SPModerationStatusType approvalStatus = properties.ListItem.ModerationInformation.Status;
                     // The comparison uses the enum name "Final", which is the same text as its choice
                     // value. Renaming the member would break the match.

@@ -127,8 +127,8 @@ namespace BRARETIA.KBase.WebParts
             dc = new KBaseDataContext(SPContext.Current.Web.Url);
             dc.Log = sw;
 
-            SPList list = SPContext.Current.Web.Lists.TryGetList("Articles");
-            TaxonomyField tf = list.Fields["Category"] as TaxonomyField;
+            SPList list = SPContext.Current.Web.Lists.TryGetList(Constants.Configuration.ArticleListName);
+            TaxonomyField tf = list.Fields[Constants.Article.CategoryFieldName] as TaxonomyField;
 
             Guid CategorySspId = tf.SspId; //SSPId
             Guid CategoryTermSetId = tf.TermSetId; //Term Set ID
@@ -156,9 +156,8 @@ namespace BRARETIA.KBase.WebParts
             using (SPListLogger logger = new SPListLogger(SPContext.Current.Web))
             {
                 //CSS path
-                string url = SPContext.Current.Site.Url;
-                string relativeCssFilePath = url + "/SiteAssets/KBaseStyles.css";
-                csslink.Attributes.Add("href", relativeCssFilePath);
+                string cssUrl = SPContext.Current.Site.Url + "/SiteAssets/KBaseStyles.css";
+                csslink.Attributes.Add("href", cssUrl);
 
                 //get articles
                 IQueryable<Article> articles = dc.Articles
@@ -174,18 +173,18 @@ namespace BRARETIA.KBase.WebParts
 
                 // The grid pages the newest-first list. With PageIndex 2 and PageSize 10, rows 21 to
                 // 30 are shown, and its pager moves to the other pages.
-                var currentPageArticles = articles.OrderByDescending(a => a.Created).ToList<Article>();
+                var newestFirstArticles = articles.OrderByDescending(a => a.Created).ToList<Article>();
                 // dc.Log holds the text the LINQ provider wrote for the queries run so far, which is
                 // stored as one INFO entry.
                 logger.WriteLogEntry(LogSeverity.INFO, "KBArticleSummary", "OnPreRender", dc.Log.ToString());
 
                 //populate data object            
-                string articleLink = SPContext.Current.Web.Url + "/AppPages/ArticleDetails.aspx";
+                string articleLink = SPContext.Current.Web.Url + "/" + Constants.Configuration.ArticleDetailPageName;
                 // Column 0 is always the title link added first in BuildControlTree. The relative URL
                 // set there is replaced with an absolute one under the current web.
                 HyperLinkField field = grid.Columns[0] as HyperLinkField;
                 field.DataNavigateUrlFormatString = articleLink + "?id={0}";
-                grid.DataSource = currentPageArticles;
+                grid.DataSource = newestFirstArticles;
                 grid.DataBind();
             }
         }
