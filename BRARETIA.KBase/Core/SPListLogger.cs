@@ -26,7 +26,6 @@ namespace BRARETIA.KBase.Core
 
         #region Private instance members
 
-        SPWeb web = null;
         bool loggingEnabled = false;
 
         KBaseDataContext dc = null;

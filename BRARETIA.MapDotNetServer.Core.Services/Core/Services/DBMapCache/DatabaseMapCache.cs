@@ -85,17 +85,17 @@ namespace BRARETIA.MapDotNetServer.Core.Services.DBMapCache
             get { return ConfigurationElementCollectionType.AddRemoveClearMap; }
         }
 
-        new public void Add(CacheConfigurationElement cce)
+        public void Add(CacheConfigurationElement cce)
         {
             BaseAdd(cce);
         }
 
-        new public void Clear()
+        public void Clear()
         {
             BaseClear();
         }
 
-        new public void Remove(string name)
+        public void Remove(string name)
         {
             BaseRemove(name);
         }
