@@ -233,7 +233,7 @@ namespace BRARETIA.KBase.WebParts
             ctl.SspId.Add(termSetForControl.TermStore.Id);
             ctl.TermSetId.Add(termSetForControl.Id);
             ctl.AllowFillIn = false;
-            ctl.AnchorId = new Guid();
+            ctl.AnchorId = Guid.Empty;
             ctl.ExcludeKeyword = false;
             ctl.IsAddTerms = false;
             ctl.IsDisplayPickerButton = true;
