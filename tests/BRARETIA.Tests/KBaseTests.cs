@@ -40,7 +40,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void K4_UpdatingAnArticleFiresTheRegisteredReceiver()
+        public void UpdatingAnArticleFiresTheRegisteredReceiver()
         {
             string[] log = (string[])site.Host.Run(() =>
             {
@@ -60,7 +60,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void K5_ListLoggerWritesLogItemsOnceItHasAContext()
+        public void ListLoggerWritesLogItemsOnceItHasAContext()
         {
             string[] log = (string[])site.Host.Run(() =>
             {

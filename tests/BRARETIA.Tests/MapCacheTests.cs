@@ -31,7 +31,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void M1_SetConfigBuildsDefaultAndNamedCachesWithFallbacks()
+        public void SetConfigBuildsDefaultAndNamedCachesWithFallbacks()
         {
             DatabaseMapCache cache = new DatabaseMapCache();
             Assert.True(cache.SetConfig(Section("PostgreSQL",
@@ -50,7 +50,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void M1_SetConfigRejectsNullAndBadTypeNames()
+        public void SetConfigRejectsNullAndBadTypeNames()
         {
             DatabaseMapCache cache = new DatabaseMapCache();
             Assert.True(cache.SetConfig(Section("PostgreSQL")));
@@ -61,7 +61,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void M2_WriteThenReadUpsertsByRequest()
+        public void WriteThenReadUpsertsByRequest()
         {
             DatabaseMapCache cache = new DatabaseMapCache();
             Assert.True(cache.SetConfig(Section("PostgreSQL")));
@@ -74,7 +74,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void M3_RoleSettingIsReadOnlyWhenTheRoleIsAvailable()
+        public void RoleSettingIsReadOnlyWhenTheRoleIsAvailable()
         {
             IRoleEnvironment role = new AzureRoleEnvironment();
             string file = Path.GetTempFileName();

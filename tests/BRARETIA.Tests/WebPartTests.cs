@@ -34,7 +34,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void K1_ArticleDetailsShowTheArticleOfTheQuery()
+        public void ArticleDetailsShowTheArticleOfTheQuery()
         {
             string html = site.Host.Request("AppPages/ArticleDetails.aspx", "ID=13");
             Assert.Equal("13", Label(html, "lblArticleId"));
@@ -54,7 +54,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void K2_SummaryListsApprovedArticlesAndFilters()
+        public void SummaryListsApprovedArticlesAndFilters()
         {
             string html = site.Host.Request("Default.aspx", "");
             Assert.Equal(new[] { "Network drive mapping", "Shared mailbox access", "Docking station not detected", "Encrypt a USB drive",
@@ -80,7 +80,7 @@ namespace BRARETIA.Tests
         }
 
         [Fact]
-        public void K3_ExpertsAreThePeopleResponsibleForTheArticlesTerm()
+        public void ExpertsAreThePeopleResponsibleForTheArticlesTerm()
         {
             string html = site.Host.Request("AppPages/ArticleDetails.aspx", "ID=1");
             Assert.Equal(new[] { "Jane Doe", "Ravi Patel" }, People(html));
